@@ -96,26 +96,10 @@ namespace EnvolCyriVan
         }
     }
 
-    /// <summary>Ce que le joueur commande en vol.</summary>
-    public enum Commande { Aucune, Piquer, Freiner }
-
     /// <summary>Un matériau de recette et sa quantité.</summary>
     public struct Ingredient
     {
         public string Nom;
         public int Quantite;
-    }
-
-    /// <summary>
-    /// L'état du joueur pour le vol.
-    /// </summary>
-    public struct Situation
-    {
-        public bool AuSol, DansLEau, Attache, Mort, EnTeleportation, Planeur, Bonus;
-        /// <summary>
-        /// La hauteur du joueur au-dessus du sol.
-        /// </summary>
-        public float HauteurAuDessusDuSol;
-        public float Altitude, Endurance;
     }
 }
