@@ -139,7 +139,11 @@ namespace Exemple
         // Un autre joueur, à dix mètres, dont le réseau apporte cette valeur.
         private void Autre(string quoi, int valeur)
         {
-            if (autre == null) autre = Monde.Apparaitre(Joueur.transform.position + new Vector3(10f, 0f, 0f), false);
+            if (autre == null)
+            {
+                Vector3 pres = Joueur.transform.position + new Vector3(10f, 0f, 0f);
+                autre = Monde.Apparaitre(new Vector3(pres.x, AuSol(pres), pres.z), false);
+            }
             string cle = quoi == "voile" ? Plugin.CleVoile : quoi == "decollage" ? Plugin.CleDecollage : null;
             if (cle == null) Sortie.Ecrire("Valeur inconnue : " + quoi);
             else autre.GetComponent<ZNetView>().GetZDO().Set(cle.GetStableHashCode(), valeur);
@@ -170,18 +174,19 @@ namespace Exemple
         private static string Besoins(Piece.Requirement[] besoins)
             => string.Join(", ", besoins.Select(b => (b.m_resItem != null ? b.m_resItem.name : "?") + " " + b.m_amount));
 
-        private static float AuDessusDuSol(Player j)
+        // La hauteur du sol sous ce point, ou moins l'infini.
+        private static float AuSol(Vector3 point)
         {
             int solides = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain", "blocker", "vehicle");
-            return Physics.Raycast(j.GetCenterPoint(), Vector3.down, out RaycastHit sol, 5000f, solides, QueryTriggerInteraction.Ignore)
-                ? j.transform.position.y - sol.point.y : float.PositiveInfinity;
+            return Physics.Raycast(point + Vector3.up, Vector3.down, out RaycastHit sol, 5000f, solides, QueryTriggerInteraction.Ignore)
+                ? sol.point.y : float.NegativeInfinity;
         }
 
         private void Etat()
         {
             Player j = Joueur;
             Sortie.Ecrire(string.Format(Inv, "État : hauteur {0:F1} m, au-dessus du sol {1:F1} m, vitesse {2:F1} m/s, endurance {3:F0}, santé {4:F0}",
-                j.transform.position.y, AuDessusDuSol(j), j.GetVelocity().magnitude, j.GetStamina(), j.m_health));
+                j.transform.position.y, j.transform.position.y - AuSol(j.transform.position), j.GetVelocity().magnitude, j.GetStamina(), j.m_health));
             Sortie.Ecrire("Effets : " + string.Join(", ", j.GetSEMan().GetStatusEffects().Select(e => Texte(e.m_name) + " (" + e.GetIconText() + ")")));
             Sortie.Ecrire("Voiles montrées : " + string.Join(", ", Player.GetAllPlayers().Where(p => p.transform.Find("cyrivan_voile") != null).Select(p => p.name)));
             Sortie.Ecrire("Musique : " + MusicMan.instance.Entendue);

@@ -39,7 +39,7 @@ namespace UnityEngine
 
         public void Stop()
         {
-            if (joue && loop) Sortie.Ecrire("♪ fin de " + (clip != null ? clip.name : "(sans clip)") + " (" + transform.root.name + ")");
+            if (joue && loop) Sortie.Ecrire("♪ fin de " + (clip != null ? clip.name : "(sans clip)") + " (" + Ou() + ")");
             joue = false;
         }
 
@@ -47,8 +47,10 @@ namespace UnityEngine
         {
             Sortie.Ecrire(quoi + " : volume " + niveau.ToString("F2", CultureInfo.InvariantCulture)
                 + ", hauteur " + pitch.ToString("F2", CultureInfo.InvariantCulture) + (loop ? ", en boucle" : "")
-                + " (" + transform.root.name + ")");
+                + " (" + Ou() + ")");
         }
+
+        private string Ou() => transform.root == transform ? "dans le monde" : transform.root.name;
     }
 }
 
