@@ -47,6 +47,10 @@ namespace Exemple
             {
                 Sortie.Ecrire("Il manque une valeur : " + ligne.Trim());
             }
+            catch (KeyNotFoundException)
+            {
+                Sortie.Ecrire("Réglage inconnu : " + ligne.Trim());
+            }
         }
 
         private static float Nombre(string texte) => float.Parse(texte, Inv);

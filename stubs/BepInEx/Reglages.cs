@@ -42,7 +42,8 @@ namespace BepInEx.Configuration
             return entree;
         }
 
-        public ConfigEntryBase this[string section, string key] => entrees.First(e => e.Section == section && e.Key == key);
+        public ConfigEntryBase this[string section, string key]
+            => entrees.FirstOrDefault(e => e.Section == section && e.Key == key) ?? throw new KeyNotFoundException(section + " / " + key);
 
         public void Save()
         {
