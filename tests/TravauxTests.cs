@@ -98,7 +98,7 @@ namespace EnvolCyriVan.Tests
         [Fact]
         public void T07_LeVolSuitLaCameraPiqueRedresseEtDecroche()
         {
-            var hote = Partir("equiper", "apparaitre 300", "appuyer Jump", "regarder 90", "attendre 4");
+            var hote = Partir("equiper", "apparaitre 300", "appuyer Jump", "attendre 1", "regarder 90", "attendre 4");
             Vector3 avant = Joueur.transform.position;
             Jouer(hote, "attendre 2");
             Vector3 apres = Joueur.transform.position;

@@ -88,7 +88,7 @@ namespace UnityEngine
                 for (int i = 0; i < neuf.Length; i++) neuf.SetValue(Dupliquer(neuf.GetValue(i)), i);
                 return neuf;
             }
-            if (!valeur.GetType().IsSerializable) return valeur;
+            if (!Attribute.IsDefined(valeur.GetType(), typeof(SerializableAttribute))) return valeur;
             object copie = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(valeur, null);
             foreach (FieldInfo champ in valeur.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 champ.SetValue(copie, Dupliquer(champ.GetValue(valeur)));
