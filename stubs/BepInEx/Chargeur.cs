@@ -16,19 +16,16 @@ namespace BepInEx
         {
             GUID = guid;
             Name = name;
-            Version = version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public BepInDependency(string guid) => DependencyGUID = guid;
-        public string DependencyGUID { get; }
+        public BepInDependency(string guid) { }
     }
 
     public class PluginInfo

@@ -23,7 +23,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
 
         public static T Instantiate<T>(T original) where T : Object
         {
@@ -113,7 +112,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public bool activeSelf => actif;
         public bool activeInHierarchy => actif && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool valeur)

@@ -42,10 +42,7 @@ namespace UnityEngine.Networking
         public void Dispose() { }
     }
 
-    public class UnityWebRequestAsyncOperation
-    {
-        public bool isDone => true;
-    }
+    public class UnityWebRequestAsyncOperation { }
 
     public static class UnityWebRequestMultimedia
     {
