@@ -137,8 +137,9 @@ namespace EnvolCyriVan.Tests
             Partir("apparaitre 30", "attendre 5");
             Assert.True(Dit("Protection d'atterrissage : apparu en l'air, 30 m de vide dessous.") && Joueur.m_health == 100f);
 
-            Partir("reglage Elan du tremplin DureeEnSecondes 10", "reglage Tremplin 1 Hauteur 400", "attendre 1.1",
-                "tremplin 0", "attendre 1", "appuyer Jump", "attendre 60");
+            Partir("reglage Elan du tremplin DureeEnSecondes 40", "reglage Tremplin 1 Hauteur 1500", "attendre 1.1",
+                "tremplin 0", "attendre 1", "appuyer Jump", "attendre 80");
+            Assert.True(Dit("Message (coin) : Springboard momentum ends in thirty seconds") && Dit("Message (coin) : Springboard momentum is over"));
             Assert.True(Dit("Protection d'atterrissage : élan fini en l'air"));
             Assert.True(Dit("Protection d'atterrissage : montée finie sans voile possible"));
             Assert.True(Joueur.m_health == 100f);
