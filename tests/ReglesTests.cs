@@ -1,3 +1,4 @@
+// La lecture des recettes : les refus vident la liste.
 using System.Collections.Generic;
 using Xunit;
 
