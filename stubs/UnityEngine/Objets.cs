@@ -93,9 +93,6 @@ namespace UnityEngine
                 champ.SetValue(copie, Dupliquer(champ.GetValue(valeur)));
             return copie;
         }
-
-        public override bool Equals(object o) => base.Equals(o);
-        public override int GetHashCode() => base.GetHashCode();
     }
 
     public sealed class GameObject : Object

@@ -35,11 +35,10 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] pixels;
         public TextureWrapMode wrapMode;
 
-        public Texture2D(int largeur, int hauteur, TextureFormat format, bool mipChain) => pixels = new Color[largeur * hauteur];
-        public void SetPixels(Color[] couleurs) => pixels = (Color[])couleurs.Clone();
+        public Texture2D(int largeur, int hauteur, TextureFormat format, bool mipChain) { }
+        public void SetPixels(Color[] couleurs) { }
         public void Apply(bool updateMipmaps) { }
     }
 

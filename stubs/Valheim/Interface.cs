@@ -106,8 +106,8 @@ public class MusicMan : MonoBehaviour
 public class RandEventSystem
 {
     public static RandEventSystem instance;
-    public string m_musicOverride;
-    public string GetMusicOverride() => m_musicOverride;
+    // Aucun événement ne tourne dans ce monde.
+    public string GetMusicOverride() => null;
 }
 
 public class AudioMan
