@@ -99,6 +99,7 @@ namespace Exemple
             tremplins.Add(tremplin.transform);
             if (Physics.Raycast(sol + Vector3.up * 5f, Vector3.down, out RaycastHit dessus, 10f, LayerMask.GetMask("piece"), QueryTriggerInteraction.Ignore))
                 Joueur.transform.position = dessus.point;
+            Moteur.Image();
             Sortie.Ecrire("Construit : " + Localization.instance.Localize(pieces[rang].GetComponent<Piece>().m_name) + ".");
         }
 
