@@ -130,8 +130,8 @@ namespace EnvolCyriVan
             int[] bout = new int[4];
             for (int i = 0; i < 4; i++)
             {
-                base4[i] = c.Point(depart + coin[i], -axe, new Vector2(i % 2, i / 2));
-                bout[i] = c.Point(arrivee + coin[i], axe, new Vector2(i % 2, i / 2));
+                base4[i] = c.Point(depart + coin[i], -axe, new Vector2((i + 1) / 2 % 2, i / 2));
+                bout[i] = c.Point(arrivee + coin[i], axe, new Vector2((i + 1) / 2 % 2, i / 2));
             }
 
             c.Quad(base4[0], base4[1], base4[2], base4[3]);
