@@ -86,7 +86,7 @@ namespace EnvolCyriVan
             {
                 // Arrêtée par un toit ou par le plafond du monde, on annule aussi
                 // la montée que le jeu voulait.
-                if ((bouge || Fin == "plafond du monde atteint") && vel.y > 0f) vel.y = 0f;
+                if ((bouge || Fin == Ascension.FinAuPlafond) && vel.y > 0f) vel.y = 0f;
                 if (bouge) Obstacle = quoi;
                 return;
             }
@@ -173,7 +173,7 @@ namespace EnvolCyriVan
                 Vector3 tiree = new Vector3(vel.x, 0f, vel.z);
                 avant = tiree.magnitude;
                 // Le cap part de l'élan s'il porte, sinon du regard.
-                cap = avant > 1f ? Mathf.Repeat(Mathf.Atan2(tiree.x, tiree.z) * 57.29578f, 360f) : voulu;
+                cap = avant > 1f ? Mathf.Repeat(Mathf.Atan2(tiree.x, tiree.z) * Mathf.Rad2Deg, 360f) : voulu;
                 corps = joueur.GetComponent<Rigidbody>();
             }
             bool elan = Envol.AElan(joueur);

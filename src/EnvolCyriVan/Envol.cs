@@ -92,7 +92,7 @@ namespace EnvolCyriVan
             // Sur l'axe du tremplin, à la hauteur où la tête du joueur montera, une
             // petite boule balayée vers le haut dit si rien d'autre que le tremplin ne gêne.
             float tete = 2.2f;
-            float toit = 10f;
+            float toit = Ascension.DegagementAuDepart;
             UnityEngine.RaycastHit[] coups = UnityEngine.Physics.SphereCastAll(
                 tremplin.position + UnityEngine.Vector3.up * tete, 0.35f, UnityEngine.Vector3.up, toit,
                 couchesDuToit, UnityEngine.QueryTriggerInteraction.Ignore);
@@ -115,7 +115,7 @@ namespace EnvolCyriVan
         {
             // Un objet équipé dont le dropPrefab est le planeur.
             foreach (ItemDrop.ItemData item in joueur.GetInventory().GetEquippedItems())
-                if (item.m_dropPrefab != null && item.m_dropPrefab.name == "CyriVanPlaneur")
+                if (item.m_dropPrefab != null && item.m_dropPrefab.name == Plugin.NomDuPlaneur)
                     return true;
             return false;
         }
@@ -132,9 +132,8 @@ namespace EnvolCyriVan
             regard.y = 0f;
             if (regard.sqrMagnitude < 0.0001f)
                 regard = joueur.transform.forward;
-            // Degrees clockwise from world north, kept in 0 to 360; 57.29578 converts radians to
-            // degrees.
-            return UnityEngine.Mathf.Repeat(UnityEngine.Mathf.Atan2(regard.x, regard.z) * 57.29578f, 360f);
+            // Degrees clockwise from world north, kept in 0 to 360.
+            return UnityEngine.Mathf.Repeat(UnityEngine.Mathf.Atan2(regard.x, regard.z) * UnityEngine.Mathf.Rad2Deg, 360f);
         }
 
         // Avant/Arrière au clavier, le stick gauche à la manette.

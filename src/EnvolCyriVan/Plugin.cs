@@ -64,10 +64,10 @@ namespace EnvolCyriVan
 
         public const string NomDuPlaneur = "CyriVanPlaneur";
         public const string NomDuTremplin = "CyriVanTremplin";
-        public static readonly int HashElan = "CyriVanElan".GetStableHashCode();
-        public static readonly int HashPlaner = "CyriVanPlaner".GetStableHashCode();
-        public static readonly int HashAscension = "CyriVanAscension".GetStableHashCode();
-        public static readonly int HashAtterrissage = "CyriVanAtterrissage".GetStableHashCode();
+        public static readonly int HashElan = NomElan.GetStableHashCode();
+        public static readonly int HashPlaner = NomPlaner.GetStableHashCode();
+        public static readonly int HashAscension = NomAscension.GetStableHashCode();
+        public static readonly int HashAtterrissage = NomAtterrissage.GetStableHashCode();
         private const string NomElan = "CyriVanElan";
         private const string NomPlaner = "CyriVanPlaner";
         private const string NomAscension = "CyriVanAscension";
@@ -81,7 +81,7 @@ namespace EnvolCyriVan
         private static readonly int HashDecollage = CleDecollage.GetStableHashCode();
         internal static Plugin Instance;
 
-        internal static Rebond.Assemblage Assemblage = Rebond.Assemblage.Physique;
+        internal static Rebond.Assemblage Assemblage = Rebond.ParDefaut;
 
         // Membres non publics du MusicMan du jeu, lus par réflexion.
         private static readonly FieldInfo ChampMusiqueDeLieu
@@ -860,9 +860,7 @@ namespace EnvolCyriVan
                     Logger.LogInfo("Fin de la montée : " + (monteeEnCours.Fin ?? "effet retiré")
                         + (monteeEnCours.Obstacle != null ? " (" + monteeEnCours.Obstacle + ")" : "")
                         + ", " + monteeEnCours.Gagne.ToString("F0", CultureInfo.InvariantCulture) + " m gagnés.");
-                    // This compares with SE_Ascension's exact text, so both have to change
-                    // together.
-                    if (monteeEnCours.Fin == "toit au-dessus de la tête")
+                    if (monteeEnCours.Fin == Ascension.FinSousUnToit)
                     {
                         joueur.Message(MessageHud.MessageType.Center, "$cyrivan_envol_obstacle");
                     }
@@ -1027,7 +1025,7 @@ namespace EnvolCyriVan
                 return false;
             }
             string quoi;
-            float toit = Envol.DistanceDuToit(joueur, 10f, out quoi);
+            float toit = Envol.DistanceDuToit(joueur, Ascension.DegagementAuDepart, out quoi);
             if (!Ascension.DepartLibre(toit))
             {
                 joueur.Message(MessageHud.MessageType.Center, "$cyrivan_envol_toit");
@@ -1330,14 +1328,14 @@ namespace EnvolCyriVan
                 {
                     return;
                 }
-                float volume = (ouverte ? 0.65f : 0.4f) * Sons.Reglage(volumeToile.Value);
+                float volume = (ouverte ? Toile.VolumeOuverture : Toile.VolumeFermeture) * Sons.Reglage(volumeToile.Value);
                 if (volume <= 0f)
                 {
                     return;
                 }
                 Jouer(new Sons.Son
                 {
-                    Nom = ouverte ? "sfx_vulture_wing_flap" : "sfx_equip",
+                    Nom = ouverte ? Toile.Ouverture : Toile.Fermeture,
                     Volume = volume,
                     Hauteur = ouverte ? 0.9f : 1f,
                 }, joueur, true);
@@ -1498,11 +1496,11 @@ namespace EnvolCyriVan
                 return false;
             }
             AudioSource source;
-            AudioClip clip = SonDuJeu("vfx_frozenking_death", "Wind_RushingStormLoop", out source);
+            AudioClip clip = SonDuJeu(VentDuVol.Modele, VentDuVol.Boucle, out source);
             if (clip == null)
             {
                 ventIntrouvable = true;
-                Logger.LogWarning("Son du jeu introuvable ou inutilisable : vfx_frozenking_death (le vol reste sans vent).");
+                Logger.LogWarning("Son du jeu introuvable ou inutilisable : " + VentDuVol.Modele + " (le vol reste sans vent).");
                 return false;
             }
             GameObject objet = new GameObject("CyriVan Vent");
@@ -1596,7 +1594,7 @@ namespace EnvolCyriVan
             toile.minDistance = 3f;
             toile.maxDistance = 25f;
             AudioSource source;
-            SonDuJeu("sfx_vulture_wing_flap", null, out source);
+            SonDuJeu(Toile.Ouverture, null, out source);
             if (source != null)
             {
                 toile.outputAudioMixerGroup = source.outputAudioMixerGroup;
