@@ -79,8 +79,8 @@ namespace EnvolCyriVan
             // stall counts.
             bloquee = secondes > 0.4f && Ascension.Bloquee(voulue, monte) ? bloquee + dt : 0f;
             string quoi;
-            // The roof look-ahead is this step's planned rise plus one metre of margin.
-            bool bouge = Ascension.Barree(Envol.DistanceDuToit(m_character, voulue * dt + 1f, out quoi), voulue, dt);
+            // The roof look-ahead is this step's planned rise plus the roof margin.
+            bool bouge = Ascension.Barree(Envol.DistanceDuToit(m_character, voulue * dt + Ascension.MargeDeToit, out quoi), voulue, dt);
             Fin = Ascension.Fin(y, depart, Hauteur, Plafond, bloquee, secondes, bouge);
             if (Fin != null)
             {
