@@ -80,14 +80,14 @@ namespace EnvolCyriVan
             bloquee = secondes > 0.4f && Ascension.Bloquee(voulue, monte) ? bloquee + dt : 0f;
             string quoi;
             // The roof look-ahead is this step's planned rise plus the roof margin.
-            bool bouge = Ascension.Barree(Envol.DistanceDuToit(m_character, voulue * dt + Ascension.MargeDeToit, out quoi), voulue, dt);
-            Fin = Ascension.Fin(y, depart, Hauteur, Plafond, bloquee, secondes, bouge);
+            bool barree = Ascension.Barree(Envol.DistanceDuToit(m_character, voulue * dt + Ascension.MargeDeToit, out quoi), voulue, dt);
+            Fin = Ascension.Fin(y, depart, Hauteur, Plafond, bloquee, secondes, barree);
             if (Fin != null)
             {
                 // Arrêtée par un toit ou par le plafond du monde, on annule aussi
                 // la montée que le jeu voulait.
-                if ((bouge || Fin == Ascension.FinAuPlafond) && vel.y > 0f) vel.y = 0f;
-                if (bouge) Obstacle = quoi;
+                if ((barree || Fin == Ascension.FinAuPlafond) && vel.y > 0f) vel.y = 0f;
+                if (barree) Obstacle = quoi;
                 return;
             }
             // Adds back the speed gravity will remove this step, so the net climb equals the
@@ -181,15 +181,15 @@ namespace EnvolCyriVan
             decroche = Vol.Decroche(reglages, decroche, elan, joueur.GetStamina());
             bool vole = !decroche;
             cap = Vol.Cap(cap, voulu, reglages.Virage, dt);
-            Vol.PasDElan(reglages, Envol.CommandeDuJoueur(), plane, elan, vole, avant, vel.y, monteePayee, joueur.transform.position.y, dt, out avant, out float monteeVisee, out bool sousVol);
+            Vol.PasDElan(reglages, Envol.CommandeDuJoueur(), plane, elan, vole, avant, vel.y, monteePayee, joueur.transform.position.y, dt, out avant, out float monteeVisee, out bool tenue);
             // The paid climb is carried across steps, so stamina is not charged twice for the same
             // height.
-            monteePayee = Vol.MonteePayeeSuivante(sousVol, monteeVisee, monteePayee, Envol.Pesanteur(dt));
+            monteePayee = Vol.MonteePayeeSuivante(tenue, monteeVisee, monteePayee, Envol.Pesanteur(dt));
             float vertical = monteeVisee;
             Vector3 direction = Quaternion.Euler(0f, cap, 0f) * Vector3.forward;
-            // Gravity is offset only while below the flight limit; above it the body is allowed to
-            // sink.
-            if (sousVol) vertical += Envol.Pesanteur(dt);
+            // Gravity is offset only while the vertical speed is held; otherwise the body is allowed
+            // to sink.
+            if (tenue) vertical += Envol.Pesanteur(dt);
             vel = direction * avant + Vector3.up * vertical;
             float endurance = Vol.Endurance(reglages, elan, dt);
             // Stamina is spent only while flying, never after a stall.

@@ -44,7 +44,6 @@ namespace EnvolCyriVan
         // couches pour que raycast et balayage ne puissent pas se désaccorder.
         public static float DistanceDuToit(Character personnage, float portee)
         {
-            string _;
             return DistanceDuToit(personnage, portee, out _);
         }
 

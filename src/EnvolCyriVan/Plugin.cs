@@ -343,10 +343,10 @@ namespace EnvolCyriVan
                 UnityEngine.Object.DestroyImmediate(massif.transform.GetChild(i).gameObject);
             }
             // The LODGroup still points to the removed renderers, so it goes too.
-            LODGroup rideau = massif.GetComponent<LODGroup>();
-            if (rideau != null)
+            LODGroup niveauxDeDetail = massif.GetComponent<LODGroup>();
+            if (niveauxDeDetail != null)
             {
-                UnityEngine.Object.DestroyImmediate(rideau);
+                UnityEngine.Object.DestroyImmediate(niveauxDeDetail);
             }
 
             float rayon = Rayons[rang];

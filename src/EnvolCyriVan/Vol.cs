@@ -209,9 +209,9 @@ namespace EnvolCyriVan
                 }
 
                 // Dive sink is never below cruise sink, so diving never slows the fall.
-                float ripage = Math.Max(r.ChutePique, chutePlanchee);
-                nouvelleVerticale = Verticale(verticale, ripage, r.Freinage, dt);
-                tenue = nouvelleVerticale <= -ripage + 0.01f;
+                float chuteEnPique = Math.Max(r.ChutePique, chutePlanchee);
+                nouvelleVerticale = Verticale(verticale, chuteEnPique, r.Freinage, dt);
+                tenue = nouvelleVerticale <= -chuteEnPique + 0.01f;
                 return;
             }
 
